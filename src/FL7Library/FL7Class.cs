@@ -452,6 +452,7 @@ namespace FL7Library
 	        UNSUPPORTED_FREQ_ERROR,											/* Unsuported target frequeny for selected Target type*/
 	        UNSUPPORTED_FREQ_TARGET_ERROR,									/* unsupported target frequency for selected order type */
 	        UNSUPPORTED_RESET_CMD_ERROR,									/* unsupported reset command for selected order type */
+	        ERR_VERIFY_PATCH_ERROR,											/* verify of a patch code failed */
 	
 	        /// <summary>
 	        /// Count of error codes, not an error; new codes go above it.

@@ -765,7 +765,8 @@ namespace FL7_GUI
 
                 // Distinct flash types are collected in order of first appearance, and j counts
                 // the filled slots.
-                FlashTypeArray = new string[ModelNameArray[0].Length];
+                // An empty model list has no row 0 and ends in the catch below.
+                FlashTypeArray = new string[ModelNameArray[0].Length > 0 ? ModelNameArray.Count : 0];
                 for (int i = 0; i < ModelNameArray.Count; i ++)
                 {
                     // find the model name, baudrate, flashtype
@@ -801,6 +802,7 @@ namespace FL7_GUI
                     found = false;                    
                 }
 
+                Array.Resize(ref FlashTypeArray, j);
                 comboBox_FlashType.DataSource = FlashTypeArray;
 
                 //Set combobox to first item
