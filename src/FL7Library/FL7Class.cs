@@ -579,15 +579,15 @@ namespace FL7Library
                 int sz = Marshal.SizeOf(tmparray[0]) * tmparray.Length;
                 pointarray = Marshal.AllocHGlobal(sz);
 
-                // ToInt32 limits this stepping to addresses that fit in 32 bits.
-                IntPtr tmppoint = new IntPtr(pointarray.ToInt32());
+                // ToInt64 keeps the whole address on 64-bit hosts as well.
+                IntPtr tmppoint = new IntPtr(pointarray.ToInt64());
 
                 for (int i = 0; i < tmparray.Length; ++i)
                 {
                     // Each record is written into its slot, and the write steps forward by one
                     // record size each time.
                     Marshal.StructureToPtr(tmparray[i], tmppoint, true);
-                    tmppoint = new IntPtr(tmppoint.ToInt32() + Marshal.SizeOf(tmparray[0]));
+                    tmppoint = new IntPtr(tmppoint.ToInt64() + Marshal.SizeOf(tmparray[0]));
                 }
 
                 programoptions.PatchCodeRecord = pointarray;

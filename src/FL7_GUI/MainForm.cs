@@ -892,9 +892,9 @@ namespace FL7_GUI
 
             // The baud rate text must be all digits; Convert.ToUInt32 throws otherwise.
             fl7.Baudrate = Convert.ToUInt32(comboBox_BaudRate.SelectedItem.ToString());
-            // Expects a port name of the form COMn: dropping the first three characters of "COM12"
-            // leaves 12.
-            fl7.ComPort = Convert.ToUInt32(comboBox_COMPort.SelectedItem.ToString().Remove(0,3));
+            // The port number is the digits that end the port's name: "COM12" and "/dev/ttyUSB12"
+            // give 12.
+            fl7.ComPort = Convert.ToUInt32(System.Text.RegularExpressions.Regex.Match(comboBox_COMPort.SelectedItem.ToString(), "[0-9]+$").Value);
             fl7.ResetMode = ResetMode;
             fl7.TargetFreq = TargetFreq;
             // only support sector erase
