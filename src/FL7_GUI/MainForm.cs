@@ -556,8 +556,12 @@ namespace FL7_GUI
                 //Read user setting after last use                
                 ComPortSetting();
 
-                //Set default comport from INI file
-                comboBox_COMPort.SelectedItem = MyIniFile.IniReadValue("Setup", "COMPort");
+                //Set default comport from INI file, where the list holds it
+                int comport = comboBox_COMPort.FindString(MyIniFile.IniReadValue("Setup", "COMPort"));
+                if (comport < comboBox_COMPort.Items.Count && comport >= 0)
+                {
+                    comboBox_COMPort.SelectedIndex = comport;
+                }
 
                 // Binding the enum selects its first value and raises SelectedIndexChanged. While
                 // the baud rate and flash type lists are still empty, that handler does the first
@@ -600,8 +604,8 @@ namespace FL7_GUI
                     int i = comboBox_BaudRate.FindString(index.ToString());
                     if (i < comboBox_BaudRate.Items.Count && i >= 0)
                     {
-                        comboBox_BaudRate.SelectedIndex = i;
                         comboBox_BaudRate.SelectedItem = i;
+                        comboBox_BaudRate.SelectedIndex = i;
                     }
                 }
 
@@ -711,10 +715,10 @@ namespace FL7_GUI
                 {
                     if (comboBox_ModelName.Items.Count > 0)
                     {
-                        //Set combobox to first item
-                        comboBox_ModelName.SelectedIndex = 0;
                         //combobox SelectedIndex
                         comboBox_ModelName.SelectedItem = 0;
+                        //Set combobox to first item
+                        comboBox_ModelName.SelectedIndex = 0;
                     }
                 }
 
