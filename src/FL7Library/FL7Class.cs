@@ -28,8 +28,10 @@ namespace FL7Library
 
         public void OnProgresEvent(ProgressEventMessageType Message )
         {
-            // With no subscriber the message is dropped quietly.
-            if (null != EventCB) EventCB (Message);
+            // With no subscriber the message is dropped quietly. The handler is read once, so an
+            // unsubscribe on another thread cannot empty it between the check and the call.
+            ProgressEventHandler handler = EventCB;
+            if (null != handler) handler (Message);
         }
 
         //
@@ -144,7 +146,7 @@ namespace FL7Library
         /// </summary>
         [DllImport("FL7.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern ErrorCodeType ReadFlashLoaderCapability(
-            [MarshalAs(UnmanagedType.LPStruct)] FlashLoaderCapabilityType cap
+            ref FlashLoaderCapabilityType cap
         );
  
 
@@ -392,10 +394,10 @@ namespace FL7Library
 	        //Progress event 
 	        public ProgressEventType Event;
 	        /// <summary>
-	        /// Holds a uint and not a string, so the text pointer the native side sends is not
+	        /// Holds the text pointer the native side sends, whole on 64-bit hosts too; it is not
 	        /// turned into a managed string here.
 	        /// </summary>
-	        public uint str; //string
+	        public IntPtr str; //string
         };
         
         
@@ -504,7 +506,7 @@ namespace FL7Library
         //
         //define the data for programoption and progress message for this class
         //
-        private static ProgramOptionsType programoptions;
+        private ProgramOptionsType programoptions;
         /// <summary>
         /// Patch commands are kept in the order they were added and are sent in that order; nothing
         /// here ever removes them, so they carry over into later FL7Program calls.
@@ -524,8 +526,8 @@ namespace FL7Library
             programoptions.LogFileName = "FL7.log";
             programoptions.OptionalConfig = 0;
             programoptions.NumberOfPatchCodeRecord = 0;
-            // The delegate is held in the static options field, which keeps it from being
-            // collected while native code holds the function pointer made from it.
+            // The delegate is held in this instance's options field, which keeps it from being
+            // collected while FL7Program runs and native code holds the function pointer made from it.
             programoptions.ProgressCallBackFunc = new ProgressCallBackFuncType ( Callback );
         }
 
@@ -534,9 +536,9 @@ namespace FL7Library
         public void AutoNameLogFile()
         {
             DateTime now = DateTime.Now;
-            // Month, day, hour and minute are not zero padded and hour and minute are joined with
-            // no separator, so 1:05 and 10:5 give the same text.
-            programoptions.LogFileName = string.Concat("FL7_", now.Year.ToString(), "_", now.Month, "_", now.Day, "_", now.Hour, now.Minute, "_", now.Second, ".log"); ;
+            // Month and day are not zero padded; hour and minute are joined with no separator, so
+            // they are zero padded to keep 1:05 (0105) apart from 10:05 (1005).
+            programoptions.LogFileName = string.Concat("FL7_", now.Year.ToString(), "_", now.Month, "_", now.Day, "_", now.Hour.ToString("00"), now.Minute.ToString("00"), "_", now.Second, ".log"); ;
         }
 
         /// <summary>
@@ -602,7 +604,9 @@ namespace FL7Library
             // Blocks until the native entry point returns; progress arrives through Callback while
             // it runs.
             retVal = ProgramEntryPoint(addr);
-            // Freed once the call returns, so the native side must not keep this pointer.
+            // Freed once the call returns, with the native copies of its strings, so the native
+            // side must not keep this pointer.
+            Marshal.DestroyStructure(addr, typeof(ProgramOptionsType));
             Marshal.FreeHGlobal(addr);
 
             // The patch buffer is freed too, leaving PatchCodeRecord holding a freed address until

@@ -329,9 +329,34 @@ uint32_t ProgramEntryPoint(const ProgramOptionsType *ProgramOptions)
     return error;
 }
 
-/* FL7Class hands the capability struct in by value, so nothing written here would reach it. */
-uint32_t ReadFlashLoaderCapability(void *Capability)
+typedef struct
 {
-    (void)Capability;
+    uint32_t CapabilityVersion;
+    uint32_t Version;
+    uint32_t Revision;
+    uint32_t ProjectId;
+    uint32_t BuildYear;
+    uint32_t BuildMonth;
+    uint32_t BuildDay;
+    uint32_t BuildHour;
+    uint32_t BuildMin;
+    uint32_t BuildSec;
+    char *NameStr;
+} FlashLoaderCapabilityType;
+
+/* Reports this library and when it was built. The caller's marshaler takes over NameStr and frees
+ * it, so it is a fresh copy each time. */
+uint32_t ReadFlashLoaderCapability(FlashLoaderCapabilityType *Capability)
+{
+    static const char months[] = "JanFebMarAprMayJunJulAugSepOctNovDec";
+    char month[4];
+    Capability->CapabilityVersion = 1;
+    Capability->Version = 7;
+    Capability->Revision = 0;
+    Capability->ProjectId = 0;
+    sscanf(__DATE__, "%3s %u %u", month, &Capability->BuildDay, &Capability->BuildYear);
+    Capability->BuildMonth = (uint32_t)(strstr(months, month) - months) / 3 + 1;
+    sscanf(__TIME__, "%u:%u:%u", &Capability->BuildHour, &Capability->BuildMin, &Capability->BuildSec);
+    Capability->NameStr = strdup("FL7 stand-in (simulated board)");
     return _NO_ERROR;
 }

@@ -83,6 +83,38 @@ namespace FL7_GUI.Tests
         }
 
         [Fact]
+        public void EachInstanceProgramsWithItsOwnOptionsAndEvents()
+        {
+            using (var dir = new WorkDir())
+            {
+                string hex = dir.HexFile("image.hex", Tuple.Create(0x0000, Bytes));
+                var first = new FL7Class(1);
+                var sessions = new System.Collections.Generic.List<uint>();
+                first.EventCB += message => sessions.Add(message.ProgressInd.SessionId);
+                first.AddPatchCode(FL7Class.PatchCodePrimType.WRITE16_REG_PC_CMD, 0x1A, 0xFF);
+                var second = new FL7Class(2);
+                second.LogOn = 1;
+
+                first.FL7Program(hex);
+                second.FL7Program(hex);
+
+                Assert.NotEmpty(sessions);
+                Assert.All(sessions, session => Assert.Equal(1u, session));
+                Assert.DoesNotContain(File.ReadAllLines(Path.Combine(dir.Dir, "FL7.log")), line => line.StartsWith("patch"));
+            }
+        }
+
+        [Fact]
+        public void ReadFlashLoaderCapabilityFillsTheCallersStruct()
+        {
+            var capability = new FL7Class.FlashLoaderCapabilityType();
+
+            Assert.Equal(FL7Class.ErrorCodeType._NO_ERROR, FL7Class.ReadFlashLoaderCapability(ref capability));
+            Assert.NotEqual(0u, capability.BuildYear);
+            Assert.False(string.IsNullOrEmpty(capability.NameStr));
+        }
+
+        [Fact]
         public void FailedProgramRaisesTheErrorEvent()
         {
             using (var dir = new WorkDir())
