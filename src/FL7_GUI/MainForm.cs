@@ -833,8 +833,9 @@ namespace FL7_GUI
 
         /// <summary>
         /// Creates the file with a [Setup] header if it is missing, so the values go into that
-        /// section. Every settings combo must have a selected item here, since each SelectedItem is
-        /// converted to text.
+        /// section. Every settings combo but the model name must have a selected item here, since
+        /// each SelectedItem is converted to text. The model name has none when the saved one is not
+        /// in the cfg or the ini was not read to its end, and is then written empty.
         /// </summary>
         private void WriteMyIniFile()
         {
@@ -855,7 +856,7 @@ namespace FL7_GUI
             Ini.IniFile MyIniFile = new Ini.IniFile(filepath);
 
             MyIniFile.IniWriteValue("Setup", "SelectMode", comboBox_SelectMode.SelectedItem.ToString());
-            MyIniFile.IniWriteValue("Setup", "ModelName", comboBox_ModelName.SelectedItem.ToString());                                                
+            MyIniFile.IniWriteValue("Setup", "ModelName", Convert.ToString(comboBox_ModelName.SelectedItem));                                                
             MyIniFile.IniWriteValue("Setup", "COMPort", comboBox_COMPort.SelectedItem.ToString());
             MyIniFile.IniWriteValue("Setup", "BaudRate", comboBox_BaudRate.SelectedItem.ToString());
             MyIniFile.IniWriteValue("Setup", "TargetType", comboBox_FlashType.SelectedItem.ToString());
@@ -1122,12 +1123,14 @@ namespace FL7_GUI
         {
             AboutBox about = new AboutBox();
             about.ShowDialog();
+            about.Dispose();
         }
 
         private void helpToolStripMenuItem1_Click(object sender, EventArgs e)
         {
             HelpForm help = new HelpForm();
             help.ShowDialog();
+            help.Dispose();
         }
 
         private void ShowErrorMessage(FL7Class.ErrorCodeType Error)
@@ -1403,7 +1406,14 @@ namespace FL7_GUI
             RegistryKey baseKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP");            
             string[] keyNames = baseKey.GetSubKeyNames();            
             double max_ver = Convert.ToDouble(keyNames[keyNames.Length - 1].Remove(0, 1), CultureInfo.InvariantCulture);
-            int service_pack = Convert.ToInt32(baseKey.OpenSubKey(keyNames[keyNames.Length - 1]).GetValue("SP", 0));            
+            RegistryKey subKey = baseKey.OpenSubKey(keyNames[keyNames.Length - 1]);
+            int service_pack = Convert.ToInt32(subKey.GetValue("SP", 0));            
+            subKey.Close();
+            baseKey.Close();
+
+            // The ini's values are kept for saving, and the installed ones fill those it lacks.
+            FL7DotNetFrameworkVer = DotNetFrameworkVerIni;
+            FL7DotNetServicePack = DotNetServicePackIni;
 
             if (DotNetFrameworkVerIni == "")
             {

@@ -92,6 +92,21 @@ namespace FL7_GUI.Tests
         }
 
         [Fact]
+        public void ClosingWithASavedModelTheCfgLacksStillWritesTheSettings()
+        {
+            using (var dir = new WorkDir("[Setup]\nModelName=Model_Z\n"))
+            {
+                using (var form = new MainForm())
+                {
+                    form.Show();
+                    FormAccess.Click(form, "exitToolStripMenuItem_Click");
+                }
+
+                Assert.Contains("TargetType=SC14441_EXT_QSPI_FLASH_BMC", File.ReadAllLines(dir.IniPath));
+            }
+        }
+
+        [Fact]
         public void ClosingWritesTheSettingsThatTheNextStartReads()
         {
             using (var dir = new WorkDir())
