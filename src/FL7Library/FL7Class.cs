@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices; 
 namespace FL7Library
@@ -74,10 +73,10 @@ namespace FL7Library
         public uint LogOn
         {
             // Only bit 0 of MailLogOn is exposed, so the value read is always 0 or 1.
-            get { return (programoptions.MailLogOn & (uint) 0x01); }
+            get { return (programoptions.MailLogOn & 0x01); }
             // Clears bit 0 and copies in bit 0 of the value, leaving the other bits as they were;
             // setting 3 stores 1.
-            set { programoptions.MailLogOn = (programoptions.MailLogOn & ~(uint) 0x01) | (value & (uint) 0x01); }
+            set { programoptions.MailLogOn = (programoptions.MailLogOn & ~(uint) 0x01) | (value & 0x01); }
         }
         public EraseMethodType OnlyProgramInUseRegions
         {
@@ -93,10 +92,10 @@ namespace FL7Library
         {
             // Only the two low bits hold the reset mode, so any OptionalConfig value maps onto one
             // of the four ResetModeType members.
-            get { return (ResetModeType) (programoptions.OptionalConfig & (uint) 0x03); }
+            get { return (ResetModeType) (programoptions.OptionalConfig & 0x03); }
             // Overwrites the whole OptionalConfig word, so any bit above the low two, such as
             // 0x04, is cleared whenever the reset mode is set.
-            set { programoptions.OptionalConfig = (uint)value & (uint)0x03 ; }
+            set { programoptions.OptionalConfig = (uint)value & 0x03 ; }
         }
         
 
@@ -538,7 +537,7 @@ namespace FL7Library
             DateTime now = DateTime.Now;
             // Month and day are not zero padded; hour and minute are joined with no separator, so
             // they are zero padded to keep 1:05 (0105) apart from 10:05 (1005).
-            programoptions.LogFileName = string.Concat("FL7_", now.Year.ToString(), "_", now.Month, "_", now.Day, "_", now.Hour.ToString("00"), now.Minute.ToString("00"), "_", now.Second, ".log"); ;
+            programoptions.LogFileName = string.Concat("FL7_", now.Year.ToString(), "_", now.Month, "_", now.Day, "_", now.Hour.ToString("00"), now.Minute.ToString("00"), "_", now.Second, ".log");
         }
 
         /// <summary>
@@ -572,7 +571,7 @@ namespace FL7Library
 
                 // Set only when patches exist; with none, the count and pointer keep their earlier
                 // values.
-                programoptions.NumberOfPatchCodeRecord = (uint)(linkedPatchCodeRecords.Count());
+                programoptions.NumberOfPatchCodeRecord = (uint)linkedPatchCodeRecords.Count;
                 PatchCodeCmdType[] tmparray = new PatchCodeCmdType[programoptions.NumberOfPatchCodeRecord];
                 linkedPatchCodeRecords.CopyTo(tmparray, 0);
 
@@ -581,8 +580,7 @@ namespace FL7Library
                 int sz = Marshal.SizeOf(tmparray[0]) * tmparray.Length;
                 pointarray = Marshal.AllocHGlobal(sz);
 
-                // ToInt64 keeps the whole address on 64-bit hosts as well.
-                IntPtr tmppoint = new IntPtr(pointarray.ToInt64());
+                IntPtr tmppoint = pointarray;
 
                 for (int i = 0; i < tmparray.Length; ++i)
                 {
