@@ -5,7 +5,6 @@ using FL7Library;
 using System.IO;
 using Microsoft.Win32;
 using System.Globalization;
-using System.Security.AccessControl;
 
 namespace FL7_GUI
 {
@@ -429,7 +428,7 @@ namespace FL7_GUI
         /// </summary>
         public static string UintHexStr(UInt32 parm)
         {
-            return string.Format("{0:X8}", Convert.ToUInt32(parm.ToString()));
+            return string.Format("{0:X8}", parm);
         }
         /// <summary>
         /// Parses plain hex digits after trimming. A "0x" prefix, a sign or a value above FFFFFFFF
@@ -574,9 +573,9 @@ namespace FL7_GUI
                 {
                     // IsDefined compares names case-sensitively, so the ignore-case flag on Parse
                     // never widens what is accepted. "modelname" is ignored and the default kept.
-                    if (Enum.IsDefined(typeof(SelectModeType), (string)selectmode))
+                    if (Enum.IsDefined(typeof(SelectModeType), selectmode))
                     {
-                        selectModeType = (SelectModeType)Enum.Parse(typeof(SelectModeType), (string)selectmode, true);
+                        selectModeType = (SelectModeType)Enum.Parse(typeof(SelectModeType), selectmode, true);
                     }
                     comboBox_SelectMode.DataSource = Enum.GetValues(typeof(SelectModeType));
                 }
@@ -678,9 +677,9 @@ namespace FL7_GUI
                     // parses. An unknown name keeps the previous value, which is still passed to
                     // fl7 below.
                     TargetFreqIni = TargetFreqIni.TrimEnd(',', ';', '.');
-                    if (Enum.IsDefined(typeof(FL7Class.TargetFreqType), (string)TargetFreqIni))
+                    if (Enum.IsDefined(typeof(FL7Class.TargetFreqType), TargetFreqIni))
                     {
-                        TargetFreq = (FL7Class.TargetFreqType)Enum.Parse(typeof(FL7Class.TargetFreqType), (string)TargetFreqIni, true);
+                        TargetFreq = (FL7Class.TargetFreqType)Enum.Parse(typeof(FL7Class.TargetFreqType), TargetFreqIni, true);
                     }
                 }
                 // When the key is missing or unknown, TargetFreq keeps the enum's zero value.
@@ -691,9 +690,9 @@ namespace FL7_GUI
                 if (ResetModeIni != "")
                 {
                     ResetModeIni = ResetModeIni.TrimEnd(',', ';', '.');
-                    if (Enum.IsDefined(typeof(FL7Class.ResetModeType), (string)ResetModeIni))
+                    if (Enum.IsDefined(typeof(FL7Class.ResetModeType), ResetModeIni))
                     {
-                        ResetMode = (FL7Class.ResetModeType)Enum.Parse(typeof(FL7Class.ResetModeType), (string)ResetModeIni, true);
+                        ResetMode = (FL7Class.ResetModeType)Enum.Parse(typeof(FL7Class.ResetModeType), ResetModeIni, true);
                     }
                 }
                 fl7.ResetMode = ResetMode;
@@ -734,9 +733,9 @@ namespace FL7_GUI
                         comboBox_FlashType.SelectedIndex = i;
                     }
 
-                    if (Enum.IsDefined(typeof(FL7Class.TargetType), (string)TargetTypeIni))
+                    if (Enum.IsDefined(typeof(FL7Class.TargetType), TargetTypeIni))
                     {
-                        TargetType = (FL7Class.TargetType)Enum.Parse(typeof(FL7Class.TargetType), (string)TargetTypeIni, true);
+                        TargetType = (FL7Class.TargetType)Enum.Parse(typeof(FL7Class.TargetType), TargetTypeIni, true);
                     }
                 }
                 
@@ -763,8 +762,6 @@ namespace FL7_GUI
                 // rebound to the new array below.
                 comboBox_FlashType.DataSource = null;
 
-                Array values = Enum.GetValues(typeof(FL7Class.TargetType));
-
                 int j = 0;                
 
                 // Distinct flash types are collected in order of first appearance, and j counts
@@ -779,7 +776,7 @@ namespace FL7_GUI
                     // with 115200, 9600 and 115200 give two entries.
                     for (int k = 0; k < comboBox_BaudRate.Items.Count; k ++)
                     {
-                        if (ModelNameArray[i][1] == (string)comboBox_BaudRate.Items[k].ToString())
+                        if (ModelNameArray[i][1] == comboBox_BaudRate.Items[k].ToString())
                         {
                             found = true;
                         }
@@ -1139,7 +1136,7 @@ namespace FL7_GUI
             // values as a number.
             if (Error <= FL7Class.ErrorCodeType.ERR_VERIFY_PATCH_ERROR)
             {
-                UpdateRichTextBox(String.Format("{0:4X}", Convert.ToString(Error)));
+                UpdateRichTextBox(Convert.ToString(Error));
             }
             else
             {
@@ -1165,8 +1162,6 @@ namespace FL7_GUI
         /// </summary>
         private bool ReadModelNameCfgFile()
         {
-            int j = 0;
-
             try
             {
                 string filepath = System.IO.Directory.GetCurrentDirectory();
@@ -1213,7 +1208,6 @@ namespace FL7_GUI
                     // Spaces around the commas stay in the fields, and FindCfgMatch compares the
                     // text exactly.
                     ModelNameArray.Add(str.Split(','));
-                    j ++;
                 }
                 sr.Close();
 
@@ -1391,7 +1385,7 @@ namespace FL7_GUI
         {
             if (comboBox_FlashType.SelectedItem != null)
             {
-                TargetType = (FL7Class.TargetType)Enum.Parse(typeof(FL7Class.TargetType), (string)comboBox_FlashType.SelectedItem.ToString(), true);
+                TargetType = (FL7Class.TargetType)Enum.Parse(typeof(FL7Class.TargetType), comboBox_FlashType.SelectedItem.ToString(), true);
             }
         }
 
