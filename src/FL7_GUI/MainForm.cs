@@ -580,7 +580,7 @@ namespace FL7_GUI
                     comboBox_SelectMode.DataSource = Enum.GetValues(typeof(SelectModeType));
                 }
                 comboBox_SelectMode.SelectedItem = selectModeType;
-                if (comboBox_SelectMode.SelectedIndex == 0)
+                if (comboBox_SelectMode.SelectedIndex == (int)SelectModeType.ModelName)
                 {
                     comboBox_ModelName.Enabled = true;
                     comboBox_BaudRate.Enabled = false;
@@ -599,8 +599,8 @@ namespace FL7_GUI
                 BaudrateIni = MyIniFile.IniReadValue("Setup", "BaudRate");
                 if (BaudrateIni != "")
                 {
-                    int index = (int)Convert.ToUInt32(BaudrateIni); // convert strings to an int
-                    int i = comboBox_BaudRate.FindString(index.ToString());
+                    uint baudrate = Convert.ToUInt32(BaudrateIni); // convert strings to an int
+                    int i = comboBox_BaudRate.FindString(baudrate.ToString());
                     if (i < comboBox_BaudRate.Items.Count && i >= 0)
                     {
                         comboBox_BaudRate.SelectedItem = i;
@@ -1173,31 +1173,31 @@ namespace FL7_GUI
                 StreamReader sr = new StreamReader(filepath);
                 while ((str = sr.ReadLine()) != null)
                 {
-                    int count1, index1;
-                    count1 = 0;
-                    index1 = 0;
+                    int quoteCount, quoteIndex;
+                    quoteCount = 0;
+                    quoteIndex = 0;
                     linenumber ++;
 
-                    while((index1 = str.IndexOf('\"', index1)) != -1)
+                    while((quoteIndex = str.IndexOf('\"', quoteIndex)) != -1)
                     {
-                        count1 ++;
-                        index1 ++;
+                        quoteCount ++;
+                        quoteIndex ++;
                     }                    
                     str = str.Replace("\"", "");
 
-                    int count2, index2;
-                    count2 = 0;
-                    index2 = 0;
+                    int commaCount, commaIndex;
+                    commaCount = 0;
+                    commaIndex = 0;
                     // Commas are counted after the quotes are removed, so a comma inside a field
                     // makes the count 3 and the line is rejected.
-                    while((index2 = str.IndexOf(',', index2)) != -1)
+                    while((commaIndex = str.IndexOf(',', commaIndex)) != -1)
                     {
-                        count2 ++;
-                        index2 ++;
+                        commaCount ++;
+                        commaIndex ++;
                     }                    
 
                     // 6 = 3 * 2
-                    if (count1 != 6 || count2 != 2)
+                    if (quoteCount != 6 || commaCount != 2)
                     {
                         // A line passes only with exactly six quotes (two per field) and two
                         // commas; any other line ends the process.
@@ -1231,7 +1231,7 @@ namespace FL7_GUI
 
             int index;
             bool found = FindCfgMatch(out index, 0, model_name_string);
-            if (found && comboBox_SelectMode.SelectedIndex == 0)
+            if (found && comboBox_SelectMode.SelectedIndex == (int)SelectModeType.ModelName)
             {
                 int i = comboBox_BaudRate.FindString(ModelNameArray[index][1]);
                 if (i < comboBox_BaudRate.Items.Count && i >= 0)
@@ -1247,7 +1247,7 @@ namespace FL7_GUI
             }
         }
               
-        private bool FindCfgMatch(out int index, int ComboBoxNo, string ComboBoxName)
+        private bool FindCfgMatch(out int index, int ComboBoxNo, string ComboBoxText)
         {
             index = 0;
             bool found = false;
@@ -1256,7 +1256,7 @@ namespace FL7_GUI
             // matches, index ends equal to Count and false is returned.
             while (index < ModelNameArray.Count)
             {
-                if (ModelNameArray[index][ComboBoxNo] == ComboBoxName)
+                if (ModelNameArray[index][ComboBoxNo] == ComboBoxText)
                 {
                     found = true;
                     break;
@@ -1277,7 +1277,7 @@ namespace FL7_GUI
             {
                 // UI First Initialization
                 // Select by ModelName
-                if (comboBox_SelectMode.SelectedIndex == 0)
+                if (comboBox_SelectMode.SelectedIndex == (int)SelectModeType.ModelName)
                 {
                     SetupModelNameComportFlashType();
                 }
@@ -1293,7 +1293,7 @@ namespace FL7_GUI
                 // SetupModelNameComportFlashType clears the model list.
                 ModelNameIndex = comboBox_ModelName.SelectedIndex;                                
                 // Select by ModelName: Model Name, Com Port, Flash Type
-                if (comboBox_SelectMode.SelectedIndex == 0)
+                if (comboBox_SelectMode.SelectedIndex == (int)SelectModeType.ModelName)
                 {
                     // Save user setting
                     BaudRateIndex[1] = comboBox_BaudRate.SelectedIndex;
@@ -1359,7 +1359,7 @@ namespace FL7_GUI
             {
                 int index;
                 bool found = FindCfgMatch(out index, 0, model_name_string);
-                if (found && comboBox_SelectMode.SelectedIndex == 0)
+                if (found && comboBox_SelectMode.SelectedIndex == (int)SelectModeType.ModelName)
                 {
                     int i = comboBox_BaudRate.FindString(ModelNameArray[index][1]);
                     if (i < comboBox_BaudRate.Items.Count && i >= 0)
